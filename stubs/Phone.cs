@@ -48,7 +48,7 @@ namespace System.Windows.Media.Imaging
     {
         public WriteableBitmap(int width, int height) => (PixelWidth, PixelHeight, Pixels) = (width, height, new byte[width * height * 4]);
         public WriteableBitmap(BitmapImage source) : this(source.PixelWidth, source.PixelHeight) => source.Pixels.CopyTo(Pixels, 0);
-        public void Invalidate() { }
+        public void Invalidate() { } // the screen is read from Pixels
 
         public void Blit(Rect destRect, WriteableBitmap source, Rect sourceRect)
         {
