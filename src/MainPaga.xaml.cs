@@ -45,7 +45,7 @@ namespace FaceDetectionTest
             {
                 //Initialize bitmapimage with selected picture from photo chooser
                 BitmapImage bitmorig = new BitmapImage();
-                bitmorig.SetSource(e.ChosenPhoto);
+                using (e.ChosenPhoto) bitmorig.SetSource(e.ChosenPhoto);
 
                 //Initializes a WriteableBitmap with originally selected picture
                 WriteableBitmap writeableBitmap = new WriteableBitmap(bitmorig);
@@ -71,7 +71,7 @@ namespace FaceDetectionTest
                 //Blit
                 StreamResourceInfo trol = Application.GetResourceStream(new Uri("Images/Troll.png", UriKind.Relative));
                 BitmapImage bt = new BitmapImage();
-                bt.SetSource(trol.Stream);
+                using (trol.Stream) bt.SetSource(trol.Stream);
                 WriteableBitmap tbt = new WriteableBitmap(bt);
 
                 int faceX, faceY, faceWidth, faceHeight;
