@@ -60,7 +60,7 @@ namespace FaceDetectionTest
 
                 //Detect Faces
                
-                List<Rectangle> faces = new List<Rectangle>();
+                List<Rectangle> faces;
 
                 // Face rectangles come back in the coordinates of the bitmap passed in here, which
                 // is why the overlay is drawn onto this same bitmap rather than the original
@@ -74,17 +74,10 @@ namespace FaceDetectionTest
                 using (trol.Stream) bt.SetSource(trol.Stream);
                 WriteableBitmap tbt = new WriteableBitmap(bt);
 
-                int faceX, faceY, faceWidth, faceHeight;
-
                 foreach (FaceDetector.Rectangle rect in faces)
                 {
                    
-                    faceX = Convert.ToInt32(rect.X);
-                    faceY = Convert.ToInt32(rect.Y);
-                    faceWidth = Convert.ToInt32(rect.Width);
-                    faceHeight = Convert.ToInt32(rect.Height);
-                  
-                    Rect f = new Rect(faceX, faceY, faceWidth, faceHeight);
+                    Rect f = new Rect(rect.X, rect.Y, rect.Width, rect.Height);
                     Rect photoT = new Rect(0, 0, tbt.PixelWidth, tbt.PixelHeight);
                    
                     // The whole stock picture is stretched to each face rectangle, so the overlay
