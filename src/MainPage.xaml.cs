@@ -70,19 +70,19 @@ namespace FaceDetectionTest
                
                 //Blit
                 StreamResourceInfo trol = Application.GetResourceStream(new Uri("Images/Troll.png", UriKind.Relative));
-                BitmapImage bt = new BitmapImage();
-                using (trol.Stream) bt.SetSource(trol.Stream);
-                WriteableBitmap tbt = new WriteableBitmap(bt);
+                BitmapImage trollImage = new BitmapImage();
+                using (trol.Stream) trollImage.SetSource(trol.Stream);
+                WriteableBitmap trollBitmap = new WriteableBitmap(trollImage);
 
                 foreach (FaceDetector.Rectangle rect in faces)
                 {
                    
-                    Rect f = new Rect(rect.X, rect.Y, rect.Width, rect.Height);
-                    Rect photoT = new Rect(0, 0, tbt.PixelWidth, tbt.PixelHeight);
+                    Rect faceRect = new Rect(rect.X, rect.Y, rect.Width, rect.Height);
+                    Rect trollRect = new Rect(0, 0, trollBitmap.PixelWidth, trollBitmap.PixelHeight);
                    
                     // The whole stock picture is stretched to each face rectangle, so the overlay
                     // takes the face's size whatever its own size is.
-                    writeableBitmap.Blit(f, tbt, photoT);
+                    writeableBitmap.Blit(faceRect, trollBitmap, trollRect);
                 }
 
                 // Invalidate pushes the blitted pixels to the display before the bitmap becomes
